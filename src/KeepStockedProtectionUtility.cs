@@ -2,8 +2,8 @@
  * Decides whether a stored thing may be hauled out of a keep-stocked storage, and counts items
  * moving into or out of one. Both decision methods share TryGetProtectedTargetInfo. It accepts
  * only a spawned thing in an active storage that lists its def and still accepts it, and it
- * reports the stack total of that def there. Removing the whole stack is then compared to the
- * target. The counting methods walk spawned pawns whose current job is HaulToCell.
+ * reports the stack total of that def there, with incoming and outgoing hauls. Removing the
+ * whole stack is then compared to the target. The counting methods walk spawned pawns whose current job is HaulToCell.
  */
 using System.Collections.Generic;
 using RimWorld;
@@ -158,8 +158,8 @@ namespace KeepStocked
             }
 
             // The temporary entry supplies only the def; the count totals all stacks of it in the
-            // group, including this thing.
-            currentCount = data.CountMatchingThings(target, new KeepStockedEntry { thingDef = thing.def });
+            // group, including this thing, plus what haulers are bringing in, less what they take out.
+            currentCount = data.CountMatchingThings(target, new KeepStockedEntry { thingDef = thing.def }) + CountIncomingToTarget(target, thing.def) - CountOutgoingFromTarget(target, thing.def);
             return true;
         }
     }

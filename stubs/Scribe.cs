@@ -38,9 +38,17 @@ namespace Verse
             Run(LoadSaveMode.PostLoadInit, root);
             Game game = Current.Game;
             // Components of mods added since the save was made are created new.
-            game.components.AddRange(GenTypes.CreateAll<GameComponent>(game).Where(c => !game.components.Any(e => e.GetType() == c.GetType())));
+            game.components = Fill(game.components, GenTypes.CreateAll<GameComponent>(game));
+            game.Maps.ForEach(map => map.components = Fill(map.components, GenTypes.CreateAll<MapComponent>(map)));
             game.FinalizeInit();
             game.components.ForEach(component => component.LoadedGame());
+        }
+
+        private static List<T> Fill<T>(List<T> loaded, List<T> fresh)
+        {
+            List<T> components = loaded ?? new List<T>();
+            components.AddRange(fresh.Where(c => !components.Any(e => e.GetType() == c.GetType())));
+            return components;
         }
 
         private static void Run(LoadSaveMode newMode, XElement root)

@@ -44,29 +44,32 @@ namespace KeepStocked.Example
             World w = World.Create();
             Console.WriteLine("\n2. Settings dialog on the shelf (Steel 50 + 30 and Wood 40 held)");
             ((Command)w.shelf.GetGizmos().Last()).ProcessInput();
-            Show("opened", Screen.Draw());
+            Screen.Draw();
+            Show("opened");
             Screen.Click(Screen.Before("Resources", "Texture"));
-            Show("Resources expanded", Widgets.drawn);
+            Show("Resources expanded");
             Screen.Click(Screen.After("Steel", "Checkbox"));
             Screen.Type(Screen.After("Steel", "TextField"), "120");
             Console.WriteLine("  Steel row tooltip: " + Screen.After("Steel", "Tip").text);
             Screen.Click(Screen.After("Foods", "Checkbox"));
-            Show("Steel selected, 120 typed, Foods toggled", Widgets.drawn);
+            Show("Steel selected, 120 typed, Foods toggled");
             Screen.Click(Screen.Get("Button", "KeepStocked_Apply".Translate()));
             Console.WriteLine("  Apply -> record " + World.Record(w.shelf) + "; Apply now " + (Screen.Get("Button", "KeepStocked_Apply".Translate()).enabled ? "enabled" : "disabled"));
             Screen.Click(Screen.Get("Button", "ClearAll".Translate()));
-            Show("Clear all", Widgets.drawn);
+            Show("Clear all");
             Screen.Click(Screen.Get("Button", "AllowAll".Translate()));
-            Show("Allow all", Widgets.drawn);
+            Show("Allow all");
             Screen.Type(Screen.Get("TextField"), "wo");
-            Show("search 'wo'", Widgets.drawn);
+            Show("search 'wo'");
             Screen.Type(Screen.Get("TextField"), string.Empty);
             KeepStockedActions.SetTargetCount(w.shelf, w.steel, 200);
-            Show("after an outside SetTargetCount(Steel, 200)", Screen.Draw());
+            Screen.Draw();
+            Show("after an outside SetTargetCount(Steel, 200)");
             Screen.Click(Screen.Get("Button", "Close".Translate()));
             Console.WriteLine("  Close -> open windows: " + Find.WindowStack.Windows.Count);
             ((Command)w.emptyStockpile.GetGizmos().Last()).ProcessInput();
-            Show("on a stockpile that allows nothing", Screen.Draw());
+            Screen.Draw();
+            Show("on a stockpile that allows nothing");
         }
 
         private static void Apply()
@@ -179,7 +182,7 @@ namespace KeepStocked.Example
 
         private static string Commands(System.Collections.Generic.IEnumerable<Gizmo> gizmos) => string.Join(", ", gizmos.OfType<Command>().Select(c => c.defaultLabel));
 
-        private static void Show(string step, System.Collections.Generic.List<Drawn> drawn) => Console.WriteLine("  " + step + ": " + Screen.Shown());
+        private static void Show(string step) => Console.WriteLine("  " + step + ": " + Screen.Shown());
 
         private static string Line(string text) => text.Replace("\n", " | ");
 

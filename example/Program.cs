@@ -34,8 +34,7 @@ namespace KeepStocked.Example
             Console.WriteLine("  player shelf:  " + Commands(w.shelf.GetGizmos()));
             Console.WriteLine("  stockpile:     " + Commands(w.stockpile.GetGizmos()));
             Console.WriteLine("  other's shelf: " + Commands(w.otherShelf.GetGizmos()));
-            ((Command)w.shelf.GetGizmos().Last()).ProcessInput();
-            Screen.Draw();
+            Screen.Open(w.shelf.GetGizmos());
             Console.WriteLine("  used on the shelf, it opens: " + Find.WindowStack.Windows.Single().GetType().Name + " '" + Screen.Get("Label").text + "'");
         }
 
@@ -43,8 +42,7 @@ namespace KeepStocked.Example
         {
             World w = World.Create();
             Console.WriteLine("\n2. Settings dialog on the shelf (Steel 50 + 30 and Wood 40 held)");
-            ((Command)w.shelf.GetGizmos().Last()).ProcessInput();
-            Screen.Draw();
+            Screen.Open(w.shelf.GetGizmos());
             Show("opened");
             Screen.Click(Screen.Before("Resources", "Texture"));
             Show("Resources expanded");
@@ -67,8 +65,7 @@ namespace KeepStocked.Example
             Show("after an outside SetTargetCount(Steel, 200)");
             Screen.Click(Screen.Get("Button", "Close".Translate()));
             Console.WriteLine("  Close -> open windows: " + Find.WindowStack.Windows.Count);
-            ((Command)w.emptyStockpile.GetGizmos().Last()).ProcessInput();
-            Screen.Draw();
+            Screen.Open(w.emptyStockpile.GetGizmos());
             Show("on a stockpile that allows nothing");
         }
 

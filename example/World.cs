@@ -143,6 +143,13 @@ namespace KeepStocked.Example
     /// <summary>Draws the open windows headlessly and hands them clicks and typed text.</summary>
     public static class Screen
     {
+        /// <summary>Uses a storage's last gizmo, the mod's command, and draws the window it opens.</summary>
+        public static void Open(IEnumerable<Gizmo> gizmos)
+        {
+            ((Command)gizmos.Last()).ProcessInput();
+            Draw();
+        }
+
         public static List<Drawn> Draw()
         {
             Find.WindowStack.WindowStackOnGUI();

@@ -3,7 +3,8 @@
  * moving into or out of one. Both decision methods share TryGetProtectedTargetInfo. It accepts
  * only a spawned thing in an active storage that lists its def and still accepts it, and it
  * reports the stack total of that def there, with incoming and outgoing hauls. Removing the
- * whole stack is then compared to the target. The counting methods walk spawned pawns whose current job is HaulToCell.
+ * whole stack is then compared to the target. The counting methods walk spawned pawns whose
+ * current job is HaulToCell.
  */
 using System.Collections.Generic;
 using RimWorld;

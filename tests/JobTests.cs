@@ -16,12 +16,6 @@ public class JobTests
     // The mod is loaded before a test body, which uses its types, is compiled.
     public JobTests() => World.StartGame();
 
-    private static void Open(ISlotGroupParent target)
-    {
-        ((Command)((target as Thing)?.GetGizmos() ?? ((Zone)target).GetGizmos()).Last()).ProcessInput();
-        Screen.Draw();
-    }
-
     private static Drawn Apply() => Screen.Get("Button", "KeepStocked_Apply".Translate());
 
     [Fact]
@@ -32,7 +26,7 @@ public class JobTests
         Assert.Equal(new[] { "Delete zone", "Keep stocked" }, w.stockpile.GetGizmos().OfType<Command>().Select(c => c.defaultLabel));
         Assert.Equal(new[] { "Copy settings" }, w.otherShelf.GetGizmos().OfType<Command>().Select(c => c.defaultLabel));
 
-        Open(w.shelf);
+        Screen.Open(w.shelf.GetGizmos());
         Assert.IsType<Dialog_KeepStockedSettings>(Find.WindowStack.Windows.Single());
         Assert.Equal("Storage: Shelf", Screen.Get("Label").text);
         Assert.Equal("on: ", World.Record(w.shelf));
@@ -42,7 +36,7 @@ public class JobTests
     public void DialogSelectsAThingAndAppliesItsTypedCount()
     {
         World w = World.Create();
-        Open(w.shelf);
+        Screen.Open(w.shelf.GetGizmos());
         Assert.False(Apply().enabled);
         Screen.Click(Screen.Before("Resources", "Texture"));
         Screen.Click(Screen.After("Steel", "Checkbox"));
@@ -60,7 +54,7 @@ public class JobTests
     public void DialogTreeCategoriesSearchAndBulkButtons()
     {
         World w = World.Create();
-        Open(w.shelf);
+        Screen.Open(w.shelf.GetGizmos());
         Screen.Click(Screen.Before("Resources", "Texture"));
         Screen.Click(Screen.After("Steel", "Checkbox"));
         Screen.Type(Screen.After("Steel", "TextField"), "500000");
@@ -83,7 +77,7 @@ public class JobTests
         Assert.Equal("+ Foods [x] + Resources [x]", Tree());
 
         Find.WindowStack.Windows.Clear();
-        Open(w.emptyStockpile);
+        Screen.Open(w.emptyStockpile.GetGizmos());
         Assert.NotNull(Screen.Get("Label", "No available items"));
     }
 
@@ -94,7 +88,7 @@ public class JobTests
     {
         World w = World.Create();
         KeepStockedActions.ApplySettings(w.shelf, true, "Steel|40");
-        Open(w.shelf);
+        Screen.Open(w.shelf.GetGizmos());
         Screen.Click(Screen.Before("Resources", "Texture"));
         KeepStockedActions.SetTargetCount(w.shelf, w.steel, 200);
         Screen.Draw();

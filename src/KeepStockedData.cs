@@ -42,8 +42,9 @@ namespace KeepStocked
             Scribe_Values.Look(ref legacyTargetCount, "targetCount", -1);
             Scribe_Deep.Look(ref legacyFilter, "filter", new System.Action(NotifyLegacyFilterChanged));
 
-            // A save without an entries list is given an empty one, then migration runs and
-            // entries whose def failed to load (null thingDef) are dropped.
+            // A save without an entries list is given an empty one, then migration runs, the legacy
+            // fields are cleared so they are not saved again, and entries whose def failed to load
+            // (null thingDef) are dropped.
             if (Scribe.mode == LoadSaveMode.PostLoadInit)
             {
                 if (entries == null)
@@ -52,6 +53,8 @@ namespace KeepStocked
                 }
 
                 MigrateLegacyDataIfNeeded();
+                legacyFilter = null;
+                legacyTargetCount = -1;
                 RemoveInvalidEntries();
             }
         }
@@ -160,8 +163,7 @@ namespace KeepStocked
         {
             // Migrates only when there are no entries, a legacy filter exists and its count is
             // positive. Each allowed def gets the legacy count; e.g. a filter allowing three defs
-            // with count 150 becomes three entries of 150. The legacy fields stay as loaded, and
-            // the entries.Count check stops a second migration.
+            // with count 150 becomes three entries of 150.
             if (entries.Count > 0 || legacyFilter == null || legacyTargetCount <= 0)
             {
                 return;

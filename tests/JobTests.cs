@@ -191,6 +191,10 @@ public class JobTests
         Scribe.LoadGame(path);
         Assert.Equal("on: Silver|5", World.Record(w.shelf));
         Assert.Equal("on: Steel|150;WoodLog|150", World.Record(w.stockpile));
+        KeepStockedActions.ApplySettings(w.stockpile, true, string.Empty);
+        Scribe.SaveGame(path);
+        Scribe.LoadGame(path);
+        Assert.Equal("on: ", World.Record(w.stockpile));
 
         w = World.Create();
         File.WriteAllText(path, w.OldSave(0));

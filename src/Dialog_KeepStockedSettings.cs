@@ -94,11 +94,11 @@ public sealed class Dialog_KeepStockedSettings : Window
         rect.yMin += 34f;
         Widgets.CheckboxLabeled(new Rect(rect.x, rect.y, rect.width, 28f), "KeepStocked_EnableLabel".Translate(), ref draftEnabled);
         rect.yMin += 34f;
-        Rect rect2 = new Rect(rect.x, rect.y, rect.width, 30f);
-        DrawTopButtons(rect2);
+        Rect topButtonsRect = new Rect(rect.x, rect.y, rect.width, 30f);
+        DrawTopButtons(topButtonsRect);
         rect.yMin += 36f;
-        Rect rect3 = new Rect(rect.x, rect.y, rect.width, 30f);
-        searchText = Widgets.TextField(rect3, searchText);
+        Rect searchRect = new Rect(rect.x, rect.y, rect.width, 30f);
+        searchText = Widgets.TextField(searchRect, searchText);
         rect.yMin += 36f;
         Text.Font = GameFont.Small;
         Widgets.Label(new Rect(rect.x, rect.y, rect.width, 34f), "KeepStocked_FilterHint".Translate());
@@ -106,10 +106,10 @@ public sealed class Dialog_KeepStockedSettings : Window
         rect.yMin += 38f;
         // The footer is pinned to the bottom of the window, and the tree takes the space between
         // the filter hint and the footer, less an 8px gap.
-        Rect rect4 = new Rect(rect.x, inRect.yMax - 38f, rect.width, 32f);
-        Rect outRect = new Rect(rect.x, rect.y, rect.width, rect4.y - rect.y - 8f);
+        Rect footerRect = new Rect(rect.x, inRect.yMax - 38f, rect.width, 32f);
+        Rect outRect = new Rect(rect.x, rect.y, rect.width, footerRect.y - rect.y - 8f);
         DrawTree(outRect);
-        DrawFooter(rect4);
+        DrawFooter(footerRect);
     }
 
     public override void PostClose()
@@ -145,16 +145,16 @@ public sealed class Dialog_KeepStockedSettings : Window
     {
         // Splits the row into two equal buttons with a 4px gap between them.
         float width = (rect.width / 2f) - 2f;
-        Rect rect2 = new Rect(rect.x, rect.y, width, rect.height);
-        Rect rect3 = new Rect(rect2.xMax + 4f, rect.y, width, rect.height);
+        Rect clearAllRect = new Rect(rect.x, rect.y, width, rect.height);
+        Rect allowAllRect = new Rect(clearAllRect.xMax + 4f, rect.y, width, rect.height);
         // Clears only the draft; the saved data is unchanged until Apply.
-        if (Widgets.ButtonText(rect2, "ClearAll".Translate()))
+        if (Widgets.ButtonText(clearAllRect, "ClearAll".Translate()))
         {
             draftEntries.Clear();
             countBuffers.Clear();
         }
 
-        if (!Widgets.ButtonText(rect3, "AllowAll".Translate()))
+        if (!Widgets.ButtonText(allowAllRect, "AllowAll".Translate()))
         {
             return;
         }
@@ -178,11 +178,11 @@ public sealed class Dialog_KeepStockedSettings : Window
         List<ThingDef> rootThings = GetRootThings(allowedDefs);
         // The full content height must be known before BeginScrollView, so it is measured in a
         // separate pass.
-        float num = CalculateViewHeight(rootCategories, rootThings, allowedDefs);
-        Rect rect2 = rect.ContractedBy(6f);
+        float viewHeight = CalculateViewHeight(rootCategories, rootThings, allowedDefs);
+        Rect scrollRect = rect.ContractedBy(6f);
         // 16px is left for the scrollbar, and the view is at least as tall as the visible area.
-        Rect viewRect = new Rect(0f, 0f, rect2.width - 16f, Mathf.Max(num, rect2.height - 4f));
-        Widgets.BeginScrollView(rect2, ref scrollPosition, viewRect);
+        Rect viewRect = new Rect(0f, 0f, scrollRect.width - 16f, Mathf.Max(viewHeight, scrollRect.height - 4f));
+        Widgets.BeginScrollView(scrollRect, ref scrollPosition, viewRect);
         float curY = 0f;
         visibleRowIndex = 0;
         if (rootCategories.Count == 0 && rootThings.Count == 0)
@@ -215,28 +215,28 @@ public sealed class Dialog_KeepStockedSettings : Window
             return;
         }
 
-        Rect rowRect = new Rect((float)depth * IndentWidth, curY, width - (float)depth * IndentWidth, RowHeight);
+        Rect rowRect = new Rect(depth * IndentWidth, curY, width - depth * IndentWidth, RowHeight);
         DrawRowBackground(rowRect);
         Widgets.DrawHighlightIfMouseover(rowRect);
-        bool flag = IsExpanded(category);
+        bool expanded = IsExpanded(category);
         // Any search text forces matching categories open, whatever their stored expansion state.
-        bool flag2 = !searchText.NullOrEmpty();
-        bool flag3 = flag2 || flag;
-        Rect rect = new Rect(rowRect.x, rowRect.y + 5f, IndentWidth, IndentWidth);
-        if (Widgets.ButtonInvisible(rect))
+        bool searching = !searchText.NullOrEmpty();
+        bool showChildren = searching || expanded;
+        Rect expanderRect = new Rect(rowRect.x, rowRect.y + 5f, IndentWidth, IndentWidth);
+        if (Widgets.ButtonInvisible(expanderRect))
         {
             // The toggle flips the stored state, not the search-forced one, so clearing the search
             // restores the user's choice.
-            expandedCategories[category] = !flag;
+            expandedCategories[category] = !expanded;
         }
 
-        DrawExpanderIcon(rect, flag3);
-        Rect rect2 = new Rect(rect.xMax + 4f, rowRect.y + 4f, rowRect.width - 140f, 20f);
-        Widgets.Label(rect2, category.LabelCap);
-        Rect rect3 = new Rect(rowRect.xMax - 26f, rowRect.y + 2f, 24f, 24f);
+        DrawExpanderIcon(expanderRect, showChildren);
+        Rect labelRect = new Rect(expanderRect.xMax + 4f, rowRect.y + 4f, rowRect.width - 140f, 20f);
+        Widgets.Label(labelRect, category.LabelCap);
+        Rect checkboxRect = new Rect(rowRect.xMax - 26f, rowRect.y + 2f, 24f, 24f);
         CategorySelectionState categorySelectionState = GetCategorySelectionState(category, allowedDefs);
-        DrawSelectionStatus(rect3, categorySelectionState);
-        if (Widgets.ButtonInvisible(rect3))
+        DrawSelectionStatus(checkboxRect, categorySelectionState);
+        if (Widgets.ButtonInvisible(checkboxRect))
         {
             // Clicking a fully selected category clears it; clicking a None or Partial one selects
             // every allowed thing under it.
@@ -245,30 +245,30 @@ public sealed class Dialog_KeepStockedSettings : Window
 
         curY += RowHeight;
         visibleRowIndex++;
-        if (!flag3)
+        if (!showChildren)
         {
             return;
         }
 
         // The same query and ordering as MeasureCategoryHeight, so the measured height matches.
-        List<ThingCategoryDef> list = (from child in category.childCategories
-                                       where CategoryHasAllowedContent(child, allowedDefs)
-                                       orderby child.label
-                                       select child).ToList();
-        for (int i = 0; i < list.Count; i++)
+        List<ThingCategoryDef> childCategories = (from child in category.childCategories
+                                                  where CategoryHasAllowedContent(child, allowedDefs)
+                                                  orderby child.label
+                                                  select child).ToList();
+        for (int i = 0; i < childCategories.Count; i++)
         {
-            DrawCategory(list[i], allowedDefs, depth + 1, ref curY, width);
+            DrawCategory(childCategories[i], allowedDefs, depth + 1, ref curY, width);
         }
 
         // Things must be both allowed and matching the search, the same filter the measuring pass
         // counts.
-        List<ThingDef> list2 = (from def in category.SortedChildThingDefs
-                                where allowedDefs.Contains(def)
-                                where ThingMatchesSearch(def)
-                                select def).ToList();
-        for (int i = 0; i < list2.Count; i++)
+        List<ThingDef> childThings = (from def in category.SortedChildThingDefs
+                                      where allowedDefs.Contains(def)
+                                      where ThingMatchesSearch(def)
+                                      select def).ToList();
+        for (int i = 0; i < childThings.Count; i++)
         {
-            DrawThingRow(list2[i], depth + 1, ref curY, width);
+            DrawThingRow(childThings[i], depth + 1, ref curY, width);
         }
     }
 
@@ -280,51 +280,51 @@ public sealed class Dialog_KeepStockedSettings : Window
         }
 
         DraftEntry draftEntry = GetDraftEntry(thingDef);
-        bool flag = draftEntry != null;
-        Rect rect = new Rect((float)depth * IndentWidth, curY, width - (float)depth * IndentWidth, RowHeight);
-        DrawRowBackground(rect);
-        Widgets.DrawHighlightIfMouseover(rect);
-        Rect rect2 = new Rect(rect.x + 4f, rect.y + 3f, 24f, 24f);
-        DrawThingIcon(rect2, thingDef);
-        Rect rect3 = new Rect(rect2.xMax + 6f, rect.y + 5f, rect.width - 180f, 22f);
-        Widgets.Label(rect3, thingDef.LabelCap);
+        bool selected = draftEntry != null;
+        Rect rowRect = new Rect(depth * IndentWidth, curY, width - depth * IndentWidth, RowHeight);
+        DrawRowBackground(rowRect);
+        Widgets.DrawHighlightIfMouseover(rowRect);
+        Rect iconRect = new Rect(rowRect.x + 4f, rowRect.y + 3f, 24f, 24f);
+        DrawThingIcon(iconRect, thingDef);
+        Rect labelRect = new Rect(iconRect.xMax + 6f, rowRect.y + 5f, rowRect.width - 180f, 22f);
+        Widgets.Label(labelRect, thingDef.LabelCap);
         // The current amount comes from a temporary entry that carries only the def, and is shown
         // as the row tooltip.
-        int num = data.CountMatchingThings(target, new KeepStockedEntry
+        int currentAmount = data.CountMatchingThings(target, new KeepStockedEntry
         {
             thingDef = thingDef
         });
-        TooltipHandler.TipRegion(rect, "KeepStocked_CurrentAmount".Translate(num));
-        Rect rect4 = new Rect(rect.xMax - 26f, rect.y + 3f, 24f, 24f);
+        TooltipHandler.TipRegion(rowRect, "KeepStocked_CurrentAmount".Translate(currentAmount));
+        Rect checkboxRect = new Rect(rowRect.xMax - 26f, rowRect.y + 3f, 24f, 24f);
         // A thing row has only two states: on when it has a draft entry, off otherwise.
-        DrawSelectionStatus(rect4, flag ? CategorySelectionState.All : CategorySelectionState.None);
-        if (Widgets.ButtonInvisible(rect4))
+        DrawSelectionStatus(checkboxRect, selected ? CategorySelectionState.All : CategorySelectionState.None);
+        if (Widgets.ButtonInvisible(checkboxRect))
         {
-            if (flag)
+            if (selected)
             {
                 RemoveDraftEntry(thingDef);
                 // Clearing the locals keeps this frame from drawing a count field for the entry
                 // just removed.
                 draftEntry = null;
-                flag = false;
+                selected = false;
             }
             else
             {
                 draftEntry = EnsureDraftEntry(thingDef);
-                flag = true;
+                selected = true;
             }
         }
 
-        if (flag && draftEntry != null)
+        if (selected && draftEntry != null)
         {
-            Rect rect5 = new Rect(rect4.x - 74f, rect.y + 2f, 68f, 26f);
+            Rect countRect = new Rect(checkboxRect.x - 74f, rowRect.y + 2f, 68f, 26f);
             // The numeric field clamps the value to 0..99999. A new entry has no buffer yet, so
             // the field starts from targetCount.
-            int result = draftEntry.targetCount;
-            string text = (countBuffers.TryGetValue(draftEntry, out var value) ? value : null);
-            Widgets.TextFieldNumeric(rect5, ref result, ref text, 0f, 99999f);
-            draftEntry.targetCount = result;
-            countBuffers[draftEntry] = text;
+            int targetCount = draftEntry.targetCount;
+            countBuffers.TryGetValue(draftEntry, out string buffer);
+            Widgets.TextFieldNumeric(countRect, ref targetCount, ref buffer, 0f, 99999f);
+            draftEntry.targetCount = targetCount;
+            countBuffers[draftEntry] = buffer;
         }
 
         curY += RowHeight;
@@ -349,23 +349,23 @@ public sealed class Dialog_KeepStockedSettings : Window
 
     private void DrawFooter(Rect rect)
     {
-        Rect rect2 = new Rect(rect.x, rect.y, 110f, rect.height);
-        if (Widgets.ButtonText(rect2, "Close".Translate()))
+        Rect closeRect = new Rect(rect.x, rect.y, 110f, rect.height);
+        if (Widgets.ButtonText(closeRect, "Close".Translate()))
         {
             Close();
         }
 
-        Rect rect3 = new Rect(rect.xMax - 110f, rect.y, 110f, rect.height);
+        Rect applyRect = new Rect(rect.xMax - 110f, rect.y, 110f, rect.height);
         // GUI.enabled is saved and restored so greying out Apply does not disable controls drawn
         // after it.
-        bool enabled = GUI.enabled;
+        bool guiEnabled = GUI.enabled;
         GUI.enabled = HasPendingChanges();
-        if (Widgets.ButtonText(rect3, "KeepStocked_Apply".Translate()))
+        if (Widgets.ButtonText(applyRect, "KeepStocked_Apply".Translate()))
         {
             ApplyDraft();
         }
 
-        GUI.enabled = enabled;
+        GUI.enabled = guiEnabled;
     }
 
     private void ApplyDraft()
@@ -444,21 +444,21 @@ public sealed class Dialog_KeepStockedSettings : Window
     /// </summary>
     private float CalculateViewHeight(List<ThingCategoryDef> rootCategories, List<ThingDef> rootThings, HashSet<ThingDef> allowedDefs)
     {
-        float num = 0f;
+        float height = 0f;
         for (int i = 0; i < rootCategories.Count; i++)
         {
-            num += MeasureCategoryHeight(rootCategories[i], allowedDefs);
+            height += MeasureCategoryHeight(rootCategories[i], allowedDefs);
         }
 
         // Root things are already filtered by search in GetRootThings, so each one is a single
         // row.
         for (int j = 0; j < rootThings.Count; j++)
         {
-            num += RowHeight;
+            height += RowHeight;
         }
 
         // Adds 8px of padding below the last row.
-        return num + 8f;
+        return height + 8f;
     }
 
     private float MeasureCategoryHeight(ThingCategoryDef category, HashSet<ThingDef> allowedDefs)
@@ -468,25 +468,25 @@ public sealed class Dialog_KeepStockedSettings : Window
             return 0f;
         }
 
-        float num = RowHeight;
-        bool flag = !searchText.NullOrEmpty() || IsExpanded(category);
-        if (!flag)
+        float height = RowHeight;
+        bool showChildren = !searchText.NullOrEmpty() || IsExpanded(category);
+        if (!showChildren)
         {
-            return num;
+            return height;
         }
 
-        List<ThingCategoryDef> list = (from child in category.childCategories
-                                       where CategoryHasAllowedContent(child, allowedDefs)
-                                       orderby child.label
-                                       select child).ToList();
-        for (int i = 0; i < list.Count; i++)
+        List<ThingCategoryDef> childCategories = (from child in category.childCategories
+                                                  where CategoryHasAllowedContent(child, allowedDefs)
+                                                  orderby child.label
+                                                  select child).ToList();
+        for (int i = 0; i < childCategories.Count; i++)
         {
-            num += MeasureCategoryHeight(list[i], allowedDefs);
+            height += MeasureCategoryHeight(childCategories[i], allowedDefs);
         }
 
         // Example: an expanded category with two collapsed visible subcategories and three
         // matching things measures 30 + 2×30 + 3×30 = 180.
-        return num + (float)category.SortedChildThingDefs.Where(allowedDefs.Contains).Count(ThingMatchesSearch) * RowHeight;
+        return height + category.SortedChildThingDefs.Where(allowedDefs.Contains).Count(ThingMatchesSearch) * RowHeight;
     }
 
     private bool CategoryHasAllowedContent(ThingCategoryDef category, HashSet<ThingDef> allowedDefs)
@@ -514,7 +514,7 @@ public sealed class Dialog_KeepStockedSettings : Window
             return true;
         }
 
-        return category.DescendantThingDefs.Any((ThingDef def) => allowedDefs.Contains(def) && ThingMatchesSearch(def));
+        return category.DescendantThingDefs.Any(def => allowedDefs.Contains(def) && ThingMatchesSearch(def));
     }
 
     private bool ThingMatchesSearch(ThingDef thingDef)
@@ -549,8 +549,8 @@ public sealed class Dialog_KeepStockedSettings : Window
     /// </summary>
     private CategorySelectionState GetCategorySelectionState(ThingCategoryDef category, HashSet<ThingDef> allowedDefs)
     {
-        int num = 0;
-        int num2 = 0;
+        int allowedCount = 0;
+        int draftedCount = 0;
         foreach (ThingDef descendantThingDef in category.DescendantThingDefs)
         {
             if (!allowedDefs.Contains(descendantThingDef))
@@ -558,19 +558,19 @@ public sealed class Dialog_KeepStockedSettings : Window
                 continue;
             }
 
-            num++;
+            allowedCount++;
             if (GetDraftEntry(descendantThingDef) != null)
             {
-                num2++;
+                draftedCount++;
             }
         }
 
-        if (num2 <= 0)
+        if (draftedCount <= 0)
         {
             return CategorySelectionState.None;
         }
 
-        if (num2 >= num)
+        if (draftedCount >= allowedCount)
         {
             return CategorySelectionState.All;
         }
@@ -622,25 +622,25 @@ public sealed class Dialog_KeepStockedSettings : Window
         }
 
         // New entries start with a target count of 75.
-        DraftEntry draftEntry2 = new DraftEntry
+        DraftEntry newEntry = new DraftEntry
         {
             thingDef = thingDef,
             targetCount = 75
         };
-        draftEntries.Add(draftEntry2);
-        return draftEntry2;
+        draftEntries.Add(newEntry);
+        return newEntry;
     }
 
     private void RemoveDraftEntry(ThingDef thingDef)
     {
         // Loops backwards so RemoveAt does not skip items; every entry for the def is removed,
         // along with its buffer.
-        for (int num = draftEntries.Count - 1; num >= 0; num--)
+        for (int i = draftEntries.Count - 1; i >= 0; i--)
         {
-            if (draftEntries[num].thingDef == thingDef)
+            if (draftEntries[i].thingDef == thingDef)
             {
-                countBuffers.Remove(draftEntries[num]);
-                draftEntries.RemoveAt(num);
+                countBuffers.Remove(draftEntries[i]);
+                draftEntries.RemoveAt(i);
             }
         }
     }
@@ -681,7 +681,7 @@ public sealed class Dialog_KeepStockedSettings : Window
     private static void DrawThingIcon(Rect rect, ThingDef thingDef)
     {
         // A def with no UI icon leaves the icon slot empty.
-        if (thingDef == null || !(thingDef.uiIcon != null))
+        if (thingDef == null || thingDef.uiIcon == null)
         {
             return;
         }
@@ -695,12 +695,12 @@ public sealed class Dialog_KeepStockedSettings : Window
 
     private static void DrawExpanderIcon(Rect rect, bool expanded)
     {
-        Texture2D texture2D = (expanded ? TexButton.Collapse : TexButton.Reveal);
-        if (!(texture2D == null))
+        Texture2D texture = expanded ? TexButton.Collapse : TexButton.Reveal;
+        if (texture != null)
         {
             Color color = GUI.color;
             GUI.color = Color.white;
-            GUI.DrawTexture(rect.ContractedBy(1f), texture2D, ScaleMode.ScaleToFit);
+            GUI.DrawTexture(rect.ContractedBy(1f), texture, ScaleMode.ScaleToFit);
             GUI.color = color;
         }
     }

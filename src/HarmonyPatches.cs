@@ -105,7 +105,7 @@ public static class HarmonyPatches
         if (!text.NullOrEmpty())
         {
             // Joined with a newline, or used on its own when the original text is empty.
-            inspectString = (inspectString.NullOrEmpty() ? text : (inspectString + "\n" + text));
+            inspectString = inspectString.NullOrEmpty() ? text : inspectString + "\n" + text;
         }
     }
 

@@ -216,9 +216,9 @@ namespace KeepStocked
             }
 
             // A storage with no map skips the lister update but still refreshes dialogs.
-            if (((IHaulDestination)target).Map != null)
+            if (target.Map != null)
             {
-                ((IHaulDestination)target).Map.listerHaulables.Notify_SlotGroupChanged(target.GetSlotGroup());
+                target.Map.listerHaulables.Notify_SlotGroupChanged(target.GetSlotGroup());
             }
 
             Dialog_KeepStockedSettings.RefreshOpenDialogsForTarget(KeepStockedTargetResolver.GetLoadId(target));

@@ -96,8 +96,7 @@ namespace KeepStocked
             }
 
             int count = 0;
-            IEnumerable<Thing> heldThings = target.GetSlotGroup().HeldThings;
-            foreach (Thing thing in heldThings)
+            foreach (Thing thing in target.GetSlotGroup().HeldThings)
             {
                 if (thing.def == entry.thingDef)
                 {

@@ -23,7 +23,7 @@ namespace KeepStocked
 
         public static string GetInspectString(ISlotGroupParent target)
         {
-            if (((IHaulDestination)target)?.Map == null)
+            if (target?.Map == null)
             {
                 return null;
             }
@@ -45,7 +45,7 @@ namespace KeepStocked
                 return null;
             }
 
-            return "KeepStocked_Inspect".Translate(data.ActiveEntryCount(((IStoreSettingsParent)target).GetStoreSettings()));
+            return "KeepStocked_Inspect".Translate(data.ActiveEntryCount(target.GetStoreSettings()));
         }
     }
 }

@@ -36,14 +36,14 @@ namespace KeepStocked
         /// </summary>
         public static int CountIncomingToTarget(ISlotGroupParent target, ThingDef thingDef)
         {
-            if (((IHaulDestination)target)?.Map == null || thingDef == null)
+            if (target?.Map == null || thingDef == null)
             {
                 return 0;
             }
 
             int count = 0;
             SlotGroup group = target.GetSlotGroup();
-            IReadOnlyList<Pawn> pawns = ((IHaulDestination)target).Map.mapPawns.AllPawnsSpawned;
+            IReadOnlyList<Pawn> pawns = target.Map.mapPawns.AllPawnsSpawned;
             for (int i = 0; i < pawns.Count; i++)
             {
                 Pawn pawn = pawns[i];
@@ -58,7 +58,7 @@ namespace KeepStocked
                     continue;
                 }
 
-                if (!pawn.CurJob.targetB.IsValid || pawn.CurJob.targetB.Cell.GetSlotGroup(((IHaulDestination)target).Map) != group)
+                if (!pawn.CurJob.targetB.IsValid || pawn.CurJob.targetB.Cell.GetSlotGroup(target.Map) != group)
                 {
                     continue;
                 }
@@ -75,14 +75,14 @@ namespace KeepStocked
         /// </summary>
         public static int CountOutgoingFromTarget(ISlotGroupParent target, ThingDef thingDef)
         {
-            if (((IHaulDestination)target)?.Map == null || thingDef == null)
+            if (target?.Map == null || thingDef == null)
             {
                 return 0;
             }
 
             int count = 0;
             SlotGroup group = target.GetSlotGroup();
-            IReadOnlyList<Pawn> pawns = ((IHaulDestination)target).Map.mapPawns.AllPawnsSpawned;
+            IReadOnlyList<Pawn> pawns = target.Map.mapPawns.AllPawnsSpawned;
             for (int i = 0; i < pawns.Count; i++)
             {
                 Pawn pawn = pawns[i];
@@ -98,12 +98,12 @@ namespace KeepStocked
                 }
 
                 // Only things still lying on this map inside the group count.
-                if (carried.Map != ((IHaulDestination)target).Map || carried.Position.GetSlotGroup(((IHaulDestination)target).Map) != group)
+                if (carried.Map != target.Map || carried.Position.GetSlotGroup(target.Map) != group)
                 {
                     continue;
                 }
 
-                if (!pawn.CurJob.targetB.IsValid || pawn.CurJob.targetB.Cell.GetSlotGroup(((IHaulDestination)target).Map) == group)
+                if (!pawn.CurJob.targetB.IsValid || pawn.CurJob.targetB.Cell.GetSlotGroup(target.Map) == group)
                 {
                     continue;
                 }
@@ -129,7 +129,7 @@ namespace KeepStocked
             // Uses the storage the thing currently sits in, so a thing outside a slot-group
             // storage is never protected.
             ISlotGroupParent slotGroupParent = thing.CurrentHaulDestinationOf() as ISlotGroupParent;
-            if (slotGroupParent == null || ((IHaulDestination)slotGroupParent).Map == null)
+            if (slotGroupParent == null || slotGroupParent.Map == null)
             {
                 return false;
             }
@@ -148,7 +148,7 @@ namespace KeepStocked
 
             // A thing the storage's settings no longer accept is not protected, so haulers can
             // clear it out.
-            if (!((IStoreSettingsParent)target).GetStoreSettings().AllowedToAccept(thing))
+            if (!target.GetStoreSettings().AllowedToAccept(thing))
             {
                 return false;
             }

@@ -82,7 +82,7 @@ namespace KeepStocked
         {
             target = null;
             // A cell outside any storage has no slot group, so false is returned.
-            ISlotGroupParent slotGroupParent = (ISlotGroupParent)cell.GetSlotGroup(map)?.parent;
+            ISlotGroupParent slotGroupParent = cell.GetSlotGroup(map)?.parent;
             if (slotGroupParent != null)
             {
                 target = slotGroupParent;

@@ -3,12 +3,7 @@
  * ApplySettings is routed through it during a session. Outside a session, or without the API, the
  * call reports not handled, so the change applies locally.
  */
-using System.Collections.Concurrent;
-using HarmonyLib;
-using LudeonTK;
 using Multiplayer.API;
-using RimWorld;
-using Verse;
 
 namespace KeepStocked
 {

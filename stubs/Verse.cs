@@ -456,12 +456,3 @@ namespace Verse.AI
         public int count = -1;
     }
 }
-
-namespace LudeonTK
-{
-    /// <summary>Marks a dev-tool action; the mod imports the namespace only.</summary>
-    [AttributeUsage(AttributeTargets.Method)]
-    public sealed class DebugActionAttribute : Attribute
-    {
-    }
-}
